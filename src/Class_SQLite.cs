@@ -41,7 +41,7 @@ namespace SylaZo
                         // Running the query makes a missing table or column throw into the catch
                         // below, so true needs both the file and this exact schema.
                         cmd.CommandText = "SELECT ID, Server, FileInfo, DateTime, Status FROM History";
-                        if (await cmd.ExecuteNonQueryAsync() == 0) Active = true;
+                        if (await cmd.ExecuteNonQueryAsync() == -1) Active = true;
                     }
                     if (Active)
                         return true;
@@ -117,7 +117,7 @@ namespace SylaZo
                         // Only the 200 newest entries are read, even though trimming keeps up to
                         // about 1000.
                         cmd.CommandText = "SELECT * FROM History ORDER BY DateTime DESC LIMIT 200"; //解析History清單
-                        if (await cmd.ExecuteNonQueryAsync() == 0)
+                        if (await cmd.ExecuteNonQueryAsync() == -1)
                         {
                             using (var WinLogData = await cmd.ExecuteReaderAsync())
                             {
@@ -172,6 +172,48 @@ namespace SylaZo
                         // The text runs as given, so the caller is responsible for its content.
                         // True means it ran without error, not that any row changed.
                         cmd.CommandText = Sql_Command;
+                        await cmd.ExecuteNonQueryAsync();
+                        success = true;
+                    }
+
+                    //回傳
+                    if (success == true)
+                    {
+                        return true;
+                    }
+
+                }
+            }
+            catch
+            {
+            }
+
+            return false;
+        }
+
+        //Insert one transfer into SQlite_History DataBase
+        internal async static Task<bool> InsertSQliteData_HistoryDB(string Server, string FileInfo, string Status)
+        {
+            //Execute
+            try
+            {
+
+                //Checking HistoryDB File
+                if (File.Exists(Class_DataCenter.HistoryDB))
+                {
+
+                    var success = false;
+
+                    //Insert Row
+                    using (var cnn = new SQLiteConnection("Data source=" + Class_DataCenter.HistoryDB))
+                    {
+                        cnn.Open();
+                        var cmd = cnn.CreateCommand();
+                        // DateTime is left to its CURRENT_TIMESTAMP default.
+                        cmd.CommandText = "INSERT INTO History (Server, FileInfo, Status) VALUES (@Server, @FileInfo, @Status);";
+                        cmd.Parameters.AddWithValue("@Server", Server ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@FileInfo", FileInfo ?? string.Empty);
+                        cmd.Parameters.AddWithValue("@Status", Status ?? string.Empty);
                         await cmd.ExecuteNonQueryAsync();
                         success = true;
                     }
@@ -318,7 +360,7 @@ namespace SylaZo
                         // Running the query makes a missing table or column throw into the catch
                         // below, so true needs both the file and this exact schema.
                         cmd.CommandText = "SELECT ID, Username, Password, Permission, Enable FROM Profile";
-                        if (await cmd.ExecuteNonQueryAsync() == 0) Active = true;
+                        if (await cmd.ExecuteNonQueryAsync() == -1) Active = true;
                     }
                     if (Active)
                         return true;
@@ -392,7 +434,7 @@ namespace SylaZo
                         // Only the first 100 profiles by ID are returned.
                         cmd.CommandText = "SELECT * FROM Profile ORDER BY ID LIMIT 100"; //解析Profile清單
 
-                        if (await cmd.ExecuteNonQueryAsync() == 0)
+                        if (await cmd.ExecuteNonQueryAsync() == -1)
                         {
                             using (var WinLogData = await cmd.ExecuteReaderAsync())
                             {

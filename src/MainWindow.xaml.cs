@@ -258,10 +258,10 @@ public partial class MainWindow : Window
 			}
 			if (await Class_SoftAP.ReadHostednetwork())
 			{
-				// Assumes the remembered adapter GUID is still in the list; when it is not, Find
-				// returns null and reading DeviceName throws.
+				// When the remembered adapter GUID is no longer in the list, Find returns null, no
+				// item is selected and the branch below opens the panel.
 				Class_DataCenter.LanDeviceInfo recordDevice = Class_DataCenter.List_LanDeviceInfo.Find((Class_DataCenter.LanDeviceInfo x) => x.DeviceGUID.Equals(Class_DataCenter.recordDeviceInfo.DeviceGUID));
-				Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedValue = recordDevice.DeviceName;
+				Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedValue = recordDevice?.DeviceName;
 				// SelectedIndex lines up with List_LanDeviceInfo only because the combo items were
 				// added from that list in the same order.
 				int selectedIndex = Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedIndex;
@@ -330,10 +330,10 @@ public partial class MainWindow : Window
 			// in place and does not stop the method.
 			if (await Class_SoftAP.ReadHostednetwork())
 			{
-				// Same lookup as the switch handler: a remembered GUID missing from the list makes
-				// recordDevice null.
+				// Same lookup as the switch handler: a remembered GUID missing from the list selects
+				// nothing, and the fields are left empty.
 				Class_DataCenter.LanDeviceInfo recordDevice = Class_DataCenter.List_LanDeviceInfo.Find((Class_DataCenter.LanDeviceInfo x) => x.DeviceGUID.Equals(Class_DataCenter.recordDeviceInfo.DeviceGUID));
-				Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedValue = recordDevice.DeviceName;
+				Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedValue = recordDevice?.DeviceName;
 				int selectedIndex = Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedIndex;
 				if (selectedIndex > -1)
 				{

@@ -102,7 +102,7 @@ namespace SylaZo {
         /// <summary>
         /// MsgBox constructor
         /// </summary>
-        internal W_Msgbox(Enum_MsgBoxType In_MsgBoxType, string Message, string Button_LeftText, string Button_MiddleText, string Button_RightText) {
+        internal W_Msgbox(Enum_MsgBoxType In_MsgBoxType, string Message, string Button_LeftText, string Button_MiddleText, string Button_RightText = "") {
             InitializeComponent();
             this.MsgBoxType = In_MsgBoxType;
             Label_Title.Content = Class_DataCenter.DisplayName;

@@ -96,6 +96,10 @@ namespace SylaZo
             Class_DataCenter.W_Information = new W_Information();
             Class_DataCenter.UC_AlertBox = new UC_AlertBox();
             Class_DataCenter.UC_FileTransfer_Transfer = new UC_FileTransfer_Transfer();
+            Class_DataCenter.UC_FileTransfer_history = new UC_FileTransfer_History();
+            // The account page exists only when file transfer is supported.
+            if (Class_DataCenter.Support_FileTransfer)
+                Class_DataCenter.UC_FileTransfer_profile = new UC_FileTransfer_Profile();
             // The SoftAP control and its menu entry exist only when SoftAP is supported.
             if (Class_DataCenter.Support_SoftAP)
             {
