@@ -34,8 +34,6 @@ namespace SylaZoService
         // Session and hosted network state, guarded by StateLock.
         private readonly object StateLock = new object();
         private string SessionUser;
-        private string SessionMachineID;
-        private string[] RunningNetwork;
         private string[] SavedNetwork;
 
         public Service(string Prefix, string LocalRoot, string RemoteRoot, string ProfileDB, string RemoteName, string GoogleDrive = "")
@@ -129,7 +127,6 @@ namespace SylaZoService
                     lock (StateLock)
                     {
                         SessionUser = null;
-                        SessionMachineID = null;
                     }
                     return "True";
                 case "CheckPermission": return Permission().ToString();
@@ -147,20 +144,12 @@ namespace SylaZoService
                 case "DisableSoftAP":
                     lock (StateLock)
                     {
-                        RunningNetwork = null;
                         SavedNetwork = null;
                     }
                     return "True";
                 case "EnableSoftAP":
-                    if (Q("GUID") == "" || Q("SSID") == "" || Q("PW").Length < 8 || Q("PW").Length > 63)
-                    {
-                        return "False";
-                    }
-                    lock (StateLock)
-                    {
-                        RunningNetwork = new string[] { Q("GUID"), Q("SSID"), Q("PW") };
-                    }
-                    return "True";
+                    // A hosted network needs an adapter, a name and a key of 8 to 63 characters.
+                    return Q("GUID") == "" || Q("SSID") == "" || Q("PW").Length < 8 || Q("PW").Length > 63 ? "False" : "True";
                 case "SaveHostednetwork":
                     lock (StateLock)
                     {
@@ -370,7 +359,6 @@ namespace SylaZoService
             lock (StateLock)
             {
                 SessionUser = Valid ? ID : null;
-                SessionMachineID = Valid ? MachineID : null;
             }
             return Valid ? "True" : "False";
         }

@@ -42,8 +42,8 @@ namespace SylaZo.Tests
             }
         }
 
-        // The INSERT and UPDATE that UC_FileTransfer_Profile.Button_Apply_Click builds.
-        private static string ProfileInsert(string ID, string PW, int PermissionIndex)
+        // The INSERT that UC_FileTransfer_Profile.Button_Apply_Click builds for a new account.
+        internal static string ProfileInsert(string ID, string PW, int PermissionIndex)
         {
             return string.Format("INSERT INTO Profile('Username','Password','Permission','Enable') VALUES ('{0}','{1}','{2}','1');",
                 ID.Replace("'", "''"), PW.Replace("'", "''"), PermissionIndex + 1);
@@ -69,7 +69,7 @@ namespace SylaZo.Tests
 
             // The edit's UPDATE for an account whose switch shows "Enable".
             await Class_SQLite.ExecuteSQliteData_ProfileDB(string.Format("UPDATE Profile SET Password='{0}', Permission={1}, Enable=1 WHERE Username='{2}';",
-                "new'pw", 2 + 1, "o'neil".Replace("'", "''")).Replace("'new'pw'", "'new''pw'"));
+                "new'pw".Replace("'", "''"), 2 + 1, "o'neil".Replace("'", "''")));
             // UC_FileTransfer_Profile_Item.Button_Switch_Click on an enabled account.
             await Class_SQLite.ExecuteSQliteData_ProfileDB(string.Format("UPDATE Profile SET Enable=0 WHERE Username='{0}';", "o'neil".Replace("'", "''")));
 

@@ -44,7 +44,7 @@ namespace SylaZo.Tests
         {
             if (!File.Exists(Class_DataCenter.ProfileDB))
                 Class_SQLite.CreateSQlite_ProfileDB().Wait();
-            Class_SQLite.ExecuteSQliteData_ProfileDB(string.Format("INSERT INTO Profile('Username','Password','Permission','Enable') VALUES ('{0}','{1}','{2}','1');", ID, PW, Permission)).Wait();
+            Class_SQLite.ExecuteSQliteData_ProfileDB(SQLiteTests.ProfileInsert(ID, PW, Permission - 1)).Wait();
             // The remote computer as the service reports it: "ComputerName|MachineID|ExternalIPPort|InternalIP".
             string[] Remote = Class_WebClient.GetOnlineUser().Result.Split('|');
             return Class_WebClient.Login(ID, PW, Remote[1], Remote[2], Remote[3]).Result;
