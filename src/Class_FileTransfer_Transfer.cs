@@ -14,11 +14,13 @@ namespace SylaZo
     public static class Class_FileTransfer_Transfer
     {
         /// <summary>
-        /// Asks the service for a folder's listing, "" for the home view, and shows it.
+        /// Asks the service for a folder's listing, "" for the home view, and shows it. The alert
+        /// box of the work that ends with this refresh, such as a remote delete, is hidden.
         /// </summary>
         internal static async Task<bool> RefreshFileList(bool Local, string Path = "")
         {
             string FileList = await Class_WebClient.GetPathFileList(Local, Path);
+            Class_DataCenter.ShowAlertBox();
             return Parse_FileList(Local, true, FileList);
         }
 
