@@ -26,7 +26,7 @@ namespace SylaZo
         {
             // The link opens in the shell's default handler, and Handled stops the Hyperlink from
             // trying to navigate inside the window.
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 
