@@ -322,7 +322,7 @@ namespace SylaZo
                             // Rows are trimmed by ID, not by DateTime, so the row found above and
                             // every row with a higher ID are kept whatever their dates.
                             cmd.CommandText = "DELETE FROM History WHERE ID < " + ID.ToString() + ";";
-                            if (await cmd.ExecuteNonQueryAsync() == 0) success = true;
+                            if (await cmd.ExecuteNonQueryAsync() >= 0) success = true;
                         }
                     }
 

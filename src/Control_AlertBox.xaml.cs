@@ -31,10 +31,10 @@ namespace SylaZo
             // pixels and comes back as 0 if measuring fails.
             try
             {
-                System.Windows.Forms.Control control = new System.Windows.Forms.Control();
-                System.Drawing.Graphics graphics = control.CreateGraphics();
-                System.Drawing.SizeF sizeF = graphics.MeasureString(In_String, new System.Drawing.Font(In_FontFamily, In_FontSize));
-                graphics.Dispose();
+                using System.Windows.Forms.Control control = new System.Windows.Forms.Control();
+                using System.Drawing.Graphics graphics = control.CreateGraphics();
+                using System.Drawing.Font font = new System.Drawing.Font(In_FontFamily, In_FontSize);
+                System.Drawing.SizeF sizeF = graphics.MeasureString(In_String, font);
                 return Convert.ToDouble(sizeF.Width);
             }
             catch { }
@@ -111,7 +111,7 @@ namespace SylaZo
                 if ((LabelWidth % 100) == 0)
                     AlertBox_Width = Convert.ToDouble(((Convert.ToInt32(LabelWidth) / 100) * 100));
                 else
-                    AlertBox_Width = Convert.ToDouble(((Convert.ToInt32(LabelWidth) / 100) * 100) + 100);
+                    AlertBox_Width = Convert.ToDouble((((int)LabelWidth / 100) * 100) + 100);
             }
             else
                 AlertBox_Width = 400;
@@ -129,24 +129,23 @@ namespace SylaZo
                 AlertBox_Height_Extend = AlertBox_Height_Extend + 160;
             }
 
-            // This test matches any value of 0 or above, so a value over 100 still adds the 150
-            // even though its bar is hidden.
-            if (ProgressBarValue1 > -1)
+            // Room for the progress bar, only when it is shown.
+            if (ProgressBarValue1 >= 0 && ProgressBarValue1 <= 100)
             {
                 AlertBox_Height = AlertBox_Height + 150;
             }
             #endregion
 
-            // The width is only reapplied when it has changed, so repeated calls with the same
-            // captions skip the layout update.
+            // The width is only reapplied when it has changed; the height follows the second
+            // caption and the button on every call.
             if (StackPanel_Main.Width != AlertBox_Height)
             {
                 StackPanel_Main.Width = AlertBox_Height;
                 Label_Caption2.Width = AlertBox_Width;
 
                 Grid_MainWidth.Width = new GridLength(AlertBox_Height);
-                Grid_MainHeight.Height = new GridLength(AlertBox_Height_Extend);
             }
+            Grid_MainHeight.Height = new GridLength(AlertBox_Height_Extend);
         }
     }
 }

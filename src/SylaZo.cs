@@ -267,19 +267,19 @@ namespace SylaZo {
                 try
                 {
                     TextSize[] textsize_ = new TextSize[In_String.Length];
-                    System.Windows.Forms.Control ct = new System.Windows.Forms.Control();
+                    using System.Windows.Forms.Control ct = new System.Windows.Forms.Control();
                     // A throwaway WinForms control supplies a Graphics for measuring only; nothing
                     // is drawn on it.
-                    System.Drawing.Graphics g = ct.CreateGraphics();
+                    using System.Drawing.Graphics g = ct.CreateGraphics();
+                    using System.Drawing.Font font = new System.Drawing.Font(In_FontFamily, ((float)(In_FontSize)));
                     g.PageUnit = System.Drawing.GraphicsUnit.Point;
                     for (int temp = 0; (temp < In_String.Length); temp = (temp + 1))
                     {
-                        System.Drawing.SizeF size = g.MeasureString(In_String[temp], new System.Drawing.Font(In_FontFamily, ((float)(In_FontSize))), 480);
+                        System.Drawing.SizeF size = g.MeasureString(In_String[temp], font, 480);
                         textsize_[temp] = new TextSize();
                         textsize_[temp].Width = size.Width;
                         textsize_[temp].Height = size.Height;
                     }
-                    g.Dispose();
                     return textsize_;
                 }
                 catch
@@ -462,7 +462,7 @@ namespace SylaZo {
                 String msg = await Class_WebClient.SayHello();
                 if (!msg.Equals("Wellcome"))
                 {
-                    System.ServiceProcess.ServiceController svcCtr = new System.ServiceProcess.ServiceController("SYLAZO_SERVICE");
+                    using System.ServiceProcess.ServiceController svcCtr = new System.ServiceProcess.ServiceController("SYLAZO_SERVICE");
                     // The custom command is sent only after a wrong first reply; the one-second
                     // sleep blocks the calling thread before the second check.
                     svcCtr.ExecuteCommand(201);

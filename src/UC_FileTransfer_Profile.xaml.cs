@@ -153,7 +153,7 @@ namespace SylaZo
         {
             NewAccount = true;
             EditIndex = ProfileCounts;
-            if (ProfileCounts <= 100)
+            if (ProfileCounts < 100)
             {
                 UC_FileTransfer_Profile_Item ProfileItem = null;
                 foreach (var item in StackPanel_Profile.Children)

@@ -29,7 +29,7 @@ namespace SylaZo
         {
             if (Init == false)
             {
-                Label_Local_HostName.Content = Class_DataCenter.LoadMultiLang("T_Hostname") + " : " + Environment.UserDomainName;
+                Label_Local_HostName.Content = Class_DataCenter.LoadMultiLang("T_Hostname") + " : " + Environment.MachineName;
 
                 //Load Customer List Data
                 ComboBox_RemoteComputer.Items.Clear();

@@ -152,20 +152,20 @@ namespace SylaZo
                 {
                     TextSize[] Result_TextSize = new TextSize[In_String.Length];
                     //Calculate all string measurements
-                    System.Windows.Forms.Control c = new System.Windows.Forms.Control();
-                    System.Drawing.Graphics g = c.CreateGraphics();
+                    using System.Windows.Forms.Control c = new System.Windows.Forms.Control();
+                    using System.Drawing.Graphics g = c.CreateGraphics();
+                    using System.Drawing.Font font = new System.Drawing.Font(In_FontFamily, In_FontSize);
                     // Measurements are in points, not WPF device-independent units.
                     g.PageUnit = System.Drawing.GraphicsUnit.Point;
                     for (int a = 0; a < In_String.Length; a++)
                     {
                         // Wraps at 480 points, so a long string gives a width up to about 480 and
                         // a larger height.
-                        System.Drawing.SizeF grfMetric = g.MeasureString(In_String[a], new System.Drawing.Font(In_FontFamily, In_FontSize), 480);
+                        System.Drawing.SizeF grfMetric = g.MeasureString(In_String[a], font, 480);
                         Result_TextSize[a] = new TextSize();
                         Result_TextSize[a].Width = grfMetric.Width;
                         Result_TextSize[a].Height = grfMetric.Height;
                     }
-                    g.Dispose();
                     return Result_TextSize;
                 }
                 catch { }

@@ -155,13 +155,15 @@ namespace SylaZo
 
         private void Worker_DetectService_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Ticks about once a second. After the counter passes 60, the loop ends and the worker
-            // completes.
+            // Ticks about once a second. Tick 60 waits for a probe still awaiting; once it is
+            // reported the loop ends and the worker completes.
             int SecCounter = 0;
             while (DetectingService) //Main loop
             {
                 if (!DetectingServiceStatus)
                     BackgroundWorker_DetectService.ReportProgress(SecCounter);
+                else if (SecCounter == 60)
+                    SecCounter--;
                 SecCounter++;
                 if (SecCounter > 60) //TimeOut.
                     return;

@@ -91,9 +91,8 @@ namespace QUABEVEL
 
                 foreach (ManagementObject WMIObject in Searcher.Get())
                 {
-                    // A null property throws here, which ends the loop and leaves later slots
-                    // null.
-                    ReturnValue[WMI_Read_Count] = WMIObject[KeyName].ToString();
+                    // A null property becomes an empty string.
+                    ReturnValue[WMI_Read_Count] = Convert.ToString(WMIObject[KeyName]);
                     WMI_Read_Count++;
                 }
             }
@@ -112,7 +111,7 @@ namespace QUABEVEL
 
                 foreach (ManagementObject WMIObject in Searcher.Get())
                 {
-                    if (Match_KeyValue.Equals(WMIObject[Match_KeyName].ToString()))
+                    if (Match_KeyValue.Equals(WMIObject[Match_KeyName]?.ToString()))
                     {
                         if (WMIObject[Search_KeyName] != null)
                         {

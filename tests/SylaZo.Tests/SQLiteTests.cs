@@ -129,7 +129,7 @@ namespace SylaZo.Tests
         }
 
         [Fact]
-        public async Task Compact_KeepsTheNewest1001Rows_AndLeavesASmallerTableAlone()
+        public async Task Compact_KeepsTheNewest1001Rows_ReportsTheTrim_AndLeavesASmallerTableAlone()
         {
             await Class_SQLite.CreateSQlite_HistoryDB();
             string Fill = "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < {0}) " +
@@ -137,12 +137,12 @@ namespace SylaZo.Tests
                           "SELECT 'PC', 'f' || i, datetime('2026-01-01', '+' || i || ' minutes'), 'Upload Completed' FROM n;";
 
             await Class_SQLite.ExecuteSQliteData_HistoryDB(string.Format(Fill, 1000));
-            await Class_SQLite.CompactSQliteData_HistoryDB();
+            Assert.False(await Class_SQLite.CompactSQliteData_HistoryDB());
             Assert.Equal(1000, Count(Class_DataCenter.HistoryDB, "SELECT COUNT(*) FROM History"));
 
             await Class_SQLite.CreateSQlite_HistoryDB();
             await Class_SQLite.ExecuteSQliteData_HistoryDB(string.Format(Fill, 1500));
-            await Class_SQLite.CompactSQliteData_HistoryDB();
+            Assert.True(await Class_SQLite.CompactSQliteData_HistoryDB());
             Assert.Equal(1001, Count(Class_DataCenter.HistoryDB, "SELECT COUNT(*) FROM History"));
             Assert.Equal(0, Count(Class_DataCenter.HistoryDB, "SELECT COUNT(*) FROM History WHERE FileInfo = 'f499'"));
             Assert.Equal(1, Count(Class_DataCenter.HistoryDB, "SELECT COUNT(*) FROM History WHERE FileInfo = 'f500'"));
