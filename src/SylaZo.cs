@@ -109,11 +109,11 @@ namespace SylaZo {
             // An '@' in the resource text splits the message into separate lines, one TextBlock
             // each. A missing resource gives null here and throws.
             string[] messageArray = ResourceToString(Message).Split('@');
-            foreach (string temp in messageArray)
+            foreach (string line in messageArray)
             {
                 TextBlock ele = new TextBlock();
                 ele.Style = ResourceToStyle("TextBlock_Message");
-                ele.Text = temp;
+                ele.Text = line;
                 ele.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black);
                 StackPanel_Content.Children.Add(ele);
             }
@@ -129,14 +129,14 @@ namespace SylaZo {
             this.MsgBoxType = In_MsgBoxType;
             Label_Title.Content = Class_DataCenter.DisplayName;
             string[] messageArray = ResourceToString(Message).Split('@');
-            for (int temp = 0; (temp < messageArray.Length); temp = (temp + 1))
+            for (int i = 0; i < messageArray.Length; i++)
             {
                 TextBlock ele = new TextBlock();
-                ele.Style = ((System.Windows.Style)(this.FindResource("TextBlock_Message")));
+                ele.Style = (System.Windows.Style)this.FindResource("TextBlock_Message");
                 // The same placeholder replacement is applied to every line, and the replaced
                 // lines are what get measured, so the width follows the text shown.
-                messageArray[temp] = messageArray[temp].Replace(Replace_Source, Replace_Target);
-                ele.Text = messageArray[temp];
+                messageArray[i] = messageArray[i].Replace(Replace_Source, Replace_Target);
+                ele.Text = messageArray[i];
                 ele.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black);
                 StackPanel_Content.Children.Add(ele);
             }
@@ -152,12 +152,12 @@ namespace SylaZo {
             this.MsgBoxType = In_MsgBoxType;
             Label_Title.Content = Class_DataCenter.DisplayName;
             string[] messageArray = ResourceToString(Message).Split('@');
-            for (int temp = 0; (temp < messageArray.Length); temp = (temp + 1))
+            for (int i = 0; i < messageArray.Length; i++)
             {
                 TextBlock ele = new TextBlock();
-                ele.Style = ((System.Windows.Style)(this.FindResource("TextBlock_Message")));
-                messageArray[temp] = messageArray[temp].Replace(Replace_Source, Replace_Target);
-                ele.Text = messageArray[temp];
+                ele.Style = (System.Windows.Style)this.FindResource("TextBlock_Message");
+                messageArray[i] = messageArray[i].Replace(Replace_Source, Replace_Target);
+                ele.Text = messageArray[i];
                 ele.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black);
                 StackPanel_Content.Children.Add(ele);
             }
@@ -204,30 +204,26 @@ namespace SylaZo {
         /// untouched.
         /// </summary>
         private void ParseUISize(TextSize[] In_TextSize) {
-            if (((In_TextSize != null) 
-                        && (In_TextSize.Length > 0)))
+            if (In_TextSize != null && In_TextSize.Length > 0)
             {
                 double maxWidth = 0;
                 foreach (TextSize textsize in In_TextSize)
                 {
-                    if ((textsize.Width > maxWidth))
+                    if (textsize.Width > maxWidth)
                     {
                         maxWidth = textsize.Width;
                     }
                 }
-                maxWidth = (maxWidth + 20);
-                if (((maxWidth / 100) 
-                            > 5))
+                maxWidth = maxWidth + 20;
+                if (maxWidth / 100 > 5)
                 {
                     maxWidth = 500;
                 }
-                else if (((maxWidth / 100) 
-                            > 4))
+                else if (maxWidth / 100 > 4)
                 {
                     maxWidth = 500;
                 }
-                else if (((maxWidth / 100) 
-                            > 3))
+                else if (maxWidth / 100 > 3)
                 {
                     maxWidth = 400;
                 }
@@ -239,8 +235,7 @@ namespace SylaZo {
                 // widening the window.
                 foreach (UIElement ele in StackPanel_Content.Children)
                 {
-                    if (((ele != null) 
-                                && (ele is TextBlock)))
+                    if (ele != null && ele is TextBlock)
                     {
                         (ele as TextBlock).MaxWidth = maxWidth;
                     }
@@ -261,26 +256,25 @@ namespace SylaZo {
         /// window at its default size.
         /// </summary>
         internal TextSize[] DetectStringArea(string In_FontFamily, int In_FontSize, string[] In_String) {
-            if (((In_String != null) 
-                        && (In_String.Length > 0)))
+            if (In_String != null && In_String.Length > 0)
             {
                 try
                 {
-                    TextSize[] textsize_ = new TextSize[In_String.Length];
+                    TextSize[] textsizes = new TextSize[In_String.Length];
                     using System.Windows.Forms.Control ct = new System.Windows.Forms.Control();
                     // A throwaway WinForms control supplies a Graphics for measuring only; nothing
                     // is drawn on it.
                     using System.Drawing.Graphics g = ct.CreateGraphics();
-                    using System.Drawing.Font font = new System.Drawing.Font(In_FontFamily, ((float)(In_FontSize)));
+                    using System.Drawing.Font font = new System.Drawing.Font(In_FontFamily, In_FontSize);
                     g.PageUnit = System.Drawing.GraphicsUnit.Point;
-                    for (int temp = 0; (temp < In_String.Length); temp = (temp + 1))
+                    for (int i = 0; i < In_String.Length; i++)
                     {
-                        System.Drawing.SizeF size = g.MeasureString(In_String[temp], font, 480);
-                        textsize_[temp] = new TextSize();
-                        textsize_[temp].Width = size.Width;
-                        textsize_[temp].Height = size.Height;
+                        System.Drawing.SizeF size = g.MeasureString(In_String[i], font, 480);
+                        textsizes[i] = new TextSize();
+                        textsizes[i].Width = size.Width;
+                        textsizes[i].Height = size.Height;
                     }
-                    return textsize_;
+                    return textsizes;
                 }
                 catch
                 {
@@ -290,28 +284,8 @@ namespace SylaZo {
         }
         
         internal struct TextSize {
-            
-            private double _Width;
-            
-            private double _Height;
-            
-            public double Width {
-                get {
-                    return this._Width;
-                }
-                set {
-                    this._Width = value;
-                }
-            }
-            
-            public double Height {
-                get {
-                    return this._Height;
-                }
-                set {
-                    this._Height = value;
-                }
-            }
+            public double Width { get; set; }
+            public double Height { get; set; }
         }
         
         internal enum Enum_MsgBoxType
@@ -328,8 +302,7 @@ namespace SylaZo {
         {
             // The lookup runs twice; a null return means the key is in neither the window nor the
             // application resources.
-            if (((this.TryFindResource(ResourcesName) != null) 
-                        == true))
+            if (this.TryFindResource(ResourcesName) != null)
             {
                 return this.TryFindResource(ResourcesName).ToString();
             }
@@ -344,10 +317,9 @@ namespace SylaZo {
         /// </summary>
         internal Style ResourceToStyle(string ResourcesName)
         {
-            if (((this.TryFindResource(ResourcesName) != null) 
-                        == true))
+            if (this.TryFindResource(ResourcesName) != null)
             {
-                return ((Style)(this.TryFindResource(ResourcesName)));
+                return (Style)this.TryFindResource(ResourcesName);
             }
             else
             {
@@ -363,10 +335,10 @@ namespace SylaZo {
     public partial class App : Application {
         
         /// <summary>
-        /// GetSystemDefaultLanguID method
+        /// GetSystemDefaultLCID method
         /// </summary>
-        [DllImport("kernel32.dll", EntryPoint = "GetSystemDefaultLCID", CharSet=CharSet.Auto)]
-        private static extern ushort GetSystemDefaultLanguID();
+        [DllImport("kernel32.dll", CharSet=CharSet.Auto)]
+        private static extern ushort GetSystemDefaultLCID();
         
         private int LCID = 0;
         
@@ -410,7 +382,7 @@ namespace SylaZo {
             try
             {
                 if (LCID == 0)
-                    LCID = Convert.ToInt32(GetSystemDefaultLanguID());
+                    LCID = GetSystemDefaultLCID();
             }
             catch
             { }
