@@ -333,8 +333,7 @@ namespace SylaZo
             if (e.NewValue != null)
             {
                 Class_DataCenter.TreeViewData obj = (Class_DataCenter.TreeViewData)e.NewValue;
-                string var = obj.FullPath;
-                await Class_FileTransfer_Transfer.RefreshFileList(true, var);
+                await Class_FileTransfer_Transfer.RefreshFileList(true, obj.FullPath);
             }
         }
         private async void TreeView_Remote_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -342,8 +341,7 @@ namespace SylaZo
             if (e.NewValue != null)
             {
                 Class_DataCenter.TreeViewData obj = (Class_DataCenter.TreeViewData)e.NewValue;
-                string var = obj.FullPath;
-                await Class_FileTransfer_Transfer.RefreshFileList(false, var);
+                await Class_FileTransfer_Transfer.RefreshFileList(false, obj.FullPath);
             }
         }
         private async void Button_LocalToRemote_Click(object sender, RoutedEventArgs e)
@@ -512,7 +510,7 @@ namespace SylaZo
                     if ((ListView_Local.SelectedItem != null) && (Class_DataCenter.Stopwatch_Click.ElapsedMilliseconds < 200))
                     {
                         Class_DataCenter.ListViewData ListView_ListData_Current = (Class_DataCenter.ListViewData)ListView_Local.SelectedItem;
-                        if (Convert.ToBoolean(ListView_ListData_Current.IsDirectory))
+                        if (ListView_ListData_Current.IsDirectory)
                         {
                             Mouse.OverrideCursor = Cursors.Wait;
                             Canvas_Process.Visibility = Visibility.Visible;
@@ -557,8 +555,8 @@ namespace SylaZo
                                 SelectedItems[item] = null;
                             }
 
-                            Class_DataCenter.ListViewData checkbox = (Class_DataCenter.ListViewData)ListView_Local.Items[SelectedIndex];
-                            if (SelectedItems.ContainsKey(checkbox))
+                            Class_DataCenter.ListViewData PressedItem = (Class_DataCenter.ListViewData)ListView_Local.Items[SelectedIndex];
+                            if (SelectedItems.ContainsKey(PressedItem))
                                 DragDrop.DoDragDrop(ListView_Local, ListView_Local, DragDropEffects.Link);
                         }
                     }
@@ -583,7 +581,7 @@ namespace SylaZo
                     if ((ListView_Remote.SelectedItem != null) && (Class_DataCenter.Stopwatch_Click.ElapsedMilliseconds < 200))
                     {
                         Class_DataCenter.ListViewData ListView_ListData_Current = (Class_DataCenter.ListViewData)ListView_Remote.SelectedItem;
-                        if (Convert.ToBoolean(ListView_ListData_Current.IsDirectory))
+                        if (ListView_ListData_Current.IsDirectory)
                         {
                             await Class_FileTransfer_Transfer.RefreshFileList(false, ListView_ListData_Current.FullPath);
                             e.Handled = true;
@@ -615,8 +613,8 @@ namespace SylaZo
                             SelectedItems[item] = null;
                         }
 
-                        Class_DataCenter.ListViewData checkbox = (Class_DataCenter.ListViewData)ListView_Remote.Items[SelectedIndex];
-                        if (SelectedItems.ContainsKey(checkbox))
+                        Class_DataCenter.ListViewData PressedItem = (Class_DataCenter.ListViewData)ListView_Remote.Items[SelectedIndex];
+                        if (SelectedItems.ContainsKey(PressedItem))
                             DragDrop.DoDragDrop(ListView_Remote, ListView_Remote, DragDropEffects.Link);
                     }
                 }
