@@ -49,7 +49,7 @@ namespace SylaZo
         /// <returns></returns>
         internal static async Task<bool> GetFormDeviceInfo()
         {
-            string FormDeviceGUID = "";
+            string FormDeviceName = "";
             string FormDeviceType = "";
             // The list is cleared before the request, so a failed request or a missing "Device"
             // key leaves it empty rather than stale.
@@ -65,8 +65,8 @@ namespace SylaZo
                     foreach (var item in Device_List)
                     {
                         // The registry "Name" value becomes DeviceName and the subkey name becomes
-                        // DeviceGUID, despite the local variable's name.
-                        FormDeviceGUID = Class_Registry.GetKeyValue($"Device\\{item}", "Name");
+                        // DeviceGUID.
+                        FormDeviceName = Class_Registry.GetKeyValue($"Device\\{item}", "Name");
                         FormDeviceType = Class_Registry.GetKeyValue($"Device\\{item}", "MediaType");
                         // 如果有讀到實體網路裝置 LAN 就加進清單
                         if (FormDeviceType.Equals("LAN"))
@@ -74,7 +74,7 @@ namespace SylaZo
                             Class_DataCenter.LanDeviceInfo lanDeviceInfo = new Class_DataCenter.LanDeviceInfo();
 
                             lanDeviceInfo.DeviceGUID = item;
-                            lanDeviceInfo.DeviceName = FormDeviceGUID;
+                            lanDeviceInfo.DeviceName = FormDeviceName;
                             lanDeviceInfo.DeviceType = FormDeviceType;
 
                             Class_DataCenter.List_LanDeviceInfo.Add(lanDeviceInfo);
@@ -85,7 +85,7 @@ namespace SylaZo
                             Class_DataCenter.LanDeviceInfo lanDeviceInfo = new Class_DataCenter.LanDeviceInfo();
 
                             lanDeviceInfo.DeviceGUID = item;
-                            lanDeviceInfo.DeviceName = FormDeviceGUID;
+                            lanDeviceInfo.DeviceName = FormDeviceName;
                             lanDeviceInfo.DeviceType = FormDeviceType;
 
                             Class_DataCenter.List_LanDeviceInfo.Add(lanDeviceInfo);
@@ -155,20 +155,20 @@ namespace SylaZo
         /// <returns></returns>
         internal static async Task<bool> ReadHostednetwork()
         {
-            string IPTable;
-            string[] Day;
+            string HostednetworkInfo;
+            string[] Fields;
 
-            IPTable = await Class_WebClient.ReadHostednetwork();
+            HostednetworkInfo = await Class_WebClient.ReadHostednetwork();
             // Expects exactly "GUID|SSID|PW"; a password containing '|' gives more than three
             // parts and is rejected.
-            Day = IPTable.Split('|');
-            if (Day != null && Day.Length == 3 )
+            Fields = HostednetworkInfo.Split('|');
+            if (Fields != null && Fields.Length == 3 )
             {
                 // 紀錄目前有布建的熱點裝置資訊
                 Class_DataCenter.recordDeviceInfo = new Class_DataCenter.RecordDeviceInfo();
-                Class_DataCenter.recordDeviceInfo.DeviceGUID = Day[0];
-                Class_DataCenter.recordDeviceInfo.SSID = Day[1];
-                Class_DataCenter.recordDeviceInfo.PW = Day[2];
+                Class_DataCenter.recordDeviceInfo.DeviceGUID = Fields[0];
+                Class_DataCenter.recordDeviceInfo.SSID = Fields[1];
+                Class_DataCenter.recordDeviceInfo.PW = Fields[2];
                 return true;
             }
             return false;

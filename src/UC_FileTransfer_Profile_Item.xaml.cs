@@ -50,18 +50,18 @@ namespace SylaZo
 
         private async void Button_Delete_Click(object sender, RoutedEventArgs e)
         {
-            W_Msgbox W_Msgbox = new W_Msgbox(W_Msgbox.Enum_MsgBoxType.YesNo, "M_Alert_DeleteUser", "M_Msgbox_Yes", "", "M_Msgbox_No");
-            W_Msgbox.ShowDialog();
+            W_Msgbox msgbox = new W_Msgbox(W_Msgbox.Enum_MsgBoxType.YesNo, "M_Alert_DeleteUser", "M_Msgbox_Yes", "", "M_Msgbox_No");
+            msgbox.ShowDialog();
 
             // The list is reloaded only after a confirmed delete, so this item's control is
             // rebuilt along with the rest.
-            if (W_Msgbox.messageBoxResult == MessageBoxResult.Yes)
+            if (msgbox.messageBoxResult == MessageBoxResult.Yes)
             {
                 await Class_SQLite.DeleteSQliteData_ProfileDB(TextBox_ID.Text);
                 await Class_DataCenter.UC_FileTransfer_profile.LoadProfileDB();
             }
 
-            W_Msgbox.Close();
+            msgbox.Close();
         }
     }
 }

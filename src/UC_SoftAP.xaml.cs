@@ -44,19 +44,19 @@ namespace SylaZo
                 // If SSID or PW is empty, show msg
                 if (string.IsNullOrEmpty(strSSID) || string.IsNullOrEmpty(strPW))
                 {
-                    W_Msgbox W_Msgbox = new W_Msgbox(W_Msgbox.Enum_MsgBoxType.OK, "M_Error_InputSoftAPSetting", "", "M_Msgbox_OK", "");
-                    W_Msgbox.ShowDialog();
+                    W_Msgbox msgbox = new W_Msgbox(W_Msgbox.Enum_MsgBoxType.OK, "M_Error_InputSoftAPSetting", "", "M_Msgbox_OK", "");
+                    msgbox.ShowDialog();
                 }
                 // Check PW length
                 else if (strPW.Length < 8 || strPW.Length > 63)
                 {
-                    W_Msgbox W_Msgbox = new W_Msgbox(W_Msgbox.Enum_MsgBoxType.OK, "M_Error_WrongSoftAPSetting", "", "M_Msgbox_OK", "");
-                    W_Msgbox.ShowDialog();
+                    W_Msgbox msgbox = new W_Msgbox(W_Msgbox.Enum_MsgBoxType.OK, "M_Error_WrongSoftAPSetting", "", "M_Msgbox_OK", "");
+                    msgbox.ShowDialog();
                 }
                 else
                 {
                     // If transform success
-                    if (await Class_SoftAP.SoftAP_Process(strGUID, strSSID, strPW, strModel.Equals("PPPOE") ? true : false, strDeviceName))
+                    if (await Class_SoftAP.SoftAP_Process(strGUID, strSSID, strPW, strModel.Equals("PPPOE"), strDeviceName))
                     {
                         // The panel closes and the status is set only when SoftAP_Process reports
                         // success; on failure the panel stays open with the inputs kept.
