@@ -45,7 +45,7 @@ public partial class MainWindow : Window
 
 	private void Init_notifyIcon()
 	{
-		ToolStripMenuItem exitItem = new ToolStripMenuItem("Exit", (System.Drawing.Image)null, new EventHandler(CloseAPP));
+		ToolStripMenuItem exitItem = new ToolStripMenuItem("Exit", null, new EventHandler(CloseAPP));
 		contextMenuStrip = new ContextMenuStrip();
 		contextMenuStrip.Items.Add(exitItem);
 		notifyIcon = new NotifyIcon();
@@ -260,7 +260,7 @@ public partial class MainWindow : Window
 			{
 				// When the remembered adapter GUID is no longer in the list, Find returns null, no
 				// item is selected and the branch below opens the panel.
-				Class_DataCenter.LanDeviceInfo recordDevice = Class_DataCenter.List_LanDeviceInfo.Find((Class_DataCenter.LanDeviceInfo x) => x.DeviceGUID.Equals(Class_DataCenter.recordDeviceInfo.DeviceGUID));
+				Class_DataCenter.LanDeviceInfo recordDevice = Class_DataCenter.List_LanDeviceInfo.Find(x => x.DeviceGUID.Equals(Class_DataCenter.recordDeviceInfo.DeviceGUID));
 				Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedValue = recordDevice?.DeviceName;
 				// SelectedIndex lines up with List_LanDeviceInfo only because the combo items were
 				// added from that list in the same order.
@@ -332,7 +332,7 @@ public partial class MainWindow : Window
 			{
 				// Same lookup as the switch handler: a remembered GUID missing from the list selects
 				// nothing, and the fields are left empty.
-				Class_DataCenter.LanDeviceInfo recordDevice = Class_DataCenter.List_LanDeviceInfo.Find((Class_DataCenter.LanDeviceInfo x) => x.DeviceGUID.Equals(Class_DataCenter.recordDeviceInfo.DeviceGUID));
+				Class_DataCenter.LanDeviceInfo recordDevice = Class_DataCenter.List_LanDeviceInfo.Find(x => x.DeviceGUID.Equals(Class_DataCenter.recordDeviceInfo.DeviceGUID));
 				Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedValue = recordDevice?.DeviceName;
 				int selectedIndex = Class_DataCenter.UC_SoftAP.ComboBox_SoftAP_Form.SelectedIndex;
 				if (selectedIndex > -1)
@@ -352,7 +352,7 @@ public partial class MainWindow : Window
 		{
 			// Clears the click stopwatch once more than 200 ms have passed, checked every 250 ms,
 			// so a reset can come up to about 450 ms after a click.
-			if (Class_DataCenter.Stopwatch_Click.ElapsedMilliseconds > 200L)
+			if (Class_DataCenter.Stopwatch_Click.ElapsedMilliseconds > 200)
 			{
 				Class_DataCenter.Stopwatch_Click.Reset();
 			}

@@ -67,7 +67,7 @@ namespace SylaZo
             Process[] p = Process.GetProcessesByName(Class_DataCenter.ProcessName);
             if (p.Length > 1)
             {
-                Class_DataCenter.PostMessage((IntPtr)(Class_DataCenter.HWND_BROADCAST), Class_DataCenter.WM_SHOWAPP, IntPtr.Zero, IntPtr.Zero);
+                Class_DataCenter.PostMessage((IntPtr)Class_DataCenter.HWND_BROADCAST, Class_DataCenter.WM_SHOWAPP, IntPtr.Zero, IntPtr.Zero);
                 Environment.Exit(0);
             }
         }
@@ -167,7 +167,7 @@ namespace SylaZo
                 SecCounter++;
                 if (SecCounter > 60) //TimeOut.
                     return;
-                System.Threading.Thread.Sleep(1 * 1000);
+                System.Threading.Thread.Sleep(1000);
             }
         }
 
@@ -212,14 +212,14 @@ namespace SylaZo
         #region Run RSS Thread
         private void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            int HourCounter = 0;
+            int SecCounter = 0;
 
             while (true)
             {
-                if (HourCounter > 60) //Restart the cycle.
-                    HourCounter = 0;
-                Class_DataCenter.backgroundWorker.ReportProgress(HourCounter);
-                HourCounter++;
+                if (SecCounter > 60) //Restart the cycle.
+                    SecCounter = 0;
+                Class_DataCenter.backgroundWorker.ReportProgress(SecCounter);
+                SecCounter++;
                 System.Threading.Thread.Sleep(1000);
             }
         }
