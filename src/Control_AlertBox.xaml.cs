@@ -35,7 +35,7 @@ namespace SylaZo
                 using System.Drawing.Graphics graphics = control.CreateGraphics();
                 using System.Drawing.Font font = new System.Drawing.Font(In_FontFamily, In_FontSize);
                 System.Drawing.SizeF sizeF = graphics.MeasureString(In_String, font);
-                return Convert.ToDouble(sizeF.Width);
+                return sizeF.Width;
             }
             catch { }
             return 0;
@@ -52,7 +52,7 @@ namespace SylaZo
             double Label_Width2 = DetectStringWidth("Arial", 12, Caption2);
             #endregion
 
-            double LabelWidth = 0, AlertBox_Width = 0, AlertBox_Height = 0, AlertBox_Height_Extend = 0;
+            double LabelWidth = 0, Caption_Width = 0, AlertBox_FrameWidth = 0, AlertBox_Height = 0;
 
             #region Setting Label
             Label_Caption1.Content = Caption1;
@@ -90,7 +90,7 @@ namespace SylaZo
                 Button_Content.Visibility = Visibility.Visible;
 
                 // Adds room for the button row to the height that is set further down.
-                AlertBox_Height_Extend = 30;
+                AlertBox_Height = 30;
             }
             #endregion
 
@@ -105,47 +105,47 @@ namespace SylaZo
             // Rounds the label width up to the next 100, clamped to 200..400. For example, 250
             // gives 300, 300 stays 300 and 450 gives 400.
             if (LabelWidth < 200)
-                AlertBox_Width = 200;
+                Caption_Width = 200;
             else if (LabelWidth >= 200 && LabelWidth <= 400)
             {
                 if ((LabelWidth % 100) == 0)
-                    AlertBox_Width = Convert.ToDouble(((Convert.ToInt32(LabelWidth) / 100) * 100));
+                    Caption_Width = (Convert.ToInt32(LabelWidth) / 100) * 100;
                 else
-                    AlertBox_Width = Convert.ToDouble((((int)LabelWidth / 100) * 100) + 100);
+                    Caption_Width = ((int)LabelWidth / 100) * 100 + 100;
             }
             else
-                AlertBox_Width = 400;
+                Caption_Width = 400;
             #endregion
 
             #region Calculated the Width of Window Height
             if (string.IsNullOrEmpty(Caption2))
             {
-                AlertBox_Height = AlertBox_Width + 142 + 10;
-                AlertBox_Height_Extend = AlertBox_Height_Extend + 142;
+                AlertBox_FrameWidth = Caption_Width + 142 + 10;
+                AlertBox_Height = AlertBox_Height + 142;
             }
             else
             {
-                AlertBox_Height = AlertBox_Width + 142 + 10;
-                AlertBox_Height_Extend = AlertBox_Height_Extend + 160;
+                AlertBox_FrameWidth = Caption_Width + 142 + 10;
+                AlertBox_Height = AlertBox_Height + 160;
             }
 
             // Room for the progress bar, only when it is shown.
             if (ProgressBarValue1 >= 0 && ProgressBarValue1 <= 100)
             {
-                AlertBox_Height = AlertBox_Height + 150;
+                AlertBox_FrameWidth = AlertBox_FrameWidth + 150;
             }
             #endregion
 
             // The width is only reapplied when it has changed; the height follows the second
             // caption and the button on every call.
-            if (StackPanel_Main.Width != AlertBox_Height)
+            if (StackPanel_Main.Width != AlertBox_FrameWidth)
             {
-                StackPanel_Main.Width = AlertBox_Height;
-                Label_Caption2.Width = AlertBox_Width;
+                StackPanel_Main.Width = AlertBox_FrameWidth;
+                Label_Caption2.Width = Caption_Width;
 
-                Grid_MainWidth.Width = new GridLength(AlertBox_Height);
+                Grid_MainWidth.Width = new GridLength(AlertBox_FrameWidth);
             }
-            Grid_MainHeight.Height = new GridLength(AlertBox_Height_Extend);
+            Grid_MainHeight.Height = new GridLength(AlertBox_Height);
         }
     }
 }
