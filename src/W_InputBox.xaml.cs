@@ -53,9 +53,9 @@ namespace SylaZo
         {
             // Centres on the primary screen's work area. The sizes are only final once loaded,
             // because SizeToContent is on.
-            Double Screen = SystemParameters.MaximizedPrimaryScreenWidth;
+            Double ScreenWidth = SystemParameters.MaximizedPrimaryScreenWidth;
             Double ScreenHeight = SystemParameters.MaximizedPrimaryScreenHeight;
-            this.Left = Screen / 2 - this.ActualWidth / 2;
+            this.Left = ScreenWidth / 2 - this.ActualWidth / 2;
             this.Top = ScreenHeight / 2 - this.ActualHeight / 2;
         }
 
