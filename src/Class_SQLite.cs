@@ -119,20 +119,20 @@ namespace SylaZo
                         cmd.CommandText = "SELECT * FROM History ORDER BY DateTime DESC LIMIT 200"; //解析History清單
                         if (await cmd.ExecuteNonQueryAsync() == -1)
                         {
-                            using (var WinLogData = await cmd.ExecuteReaderAsync())
+                            using (var Reader = await cmd.ExecuteReaderAsync())
                             {
-                                while (WinLogData.Read())
+                                while (Reader.Read())
                                 {
                                     var temp = new Class_DataCenter.HistoryData();
                                     // Convert.ToInt32 throws on a value past the Int32 range, and
                                     // that throw empties the whole result through the catch.
-                                    temp.ID = Convert.ToInt32(WinLogData["ID"]);
-                                    temp.Server = WinLogData["Server"].ToString();
-                                    temp.FileInfo = WinLogData["FileInfo"].ToString();
+                                    temp.ID = Convert.ToInt32(Reader["ID"]);
+                                    temp.Server = Reader["Server"].ToString();
+                                    temp.FileInfo = Reader["FileInfo"].ToString();
                                     // The time of day is dropped, so entries from the same day
                                     // show the same date string.
-                                    temp.Datetime = Convert.ToDateTime(Convert.ToString(WinLogData["DateTime"])).ToString("yyyy/MM/dd"); ;
-                                    temp.Status = WinLogData["Status"].ToString();
+                                    temp.Datetime = Convert.ToDateTime(Convert.ToString(Reader["DateTime"])).ToString("yyyy/MM/dd"); ;
+                                    temp.Status = Reader["Status"].ToString();
 
                                     HistoryData.Add(temp);
                                 }
@@ -304,11 +304,11 @@ namespace SylaZo
 
                         ID_Result = await cmd.ExecuteNonQueryAsync();
 
-                        using (var WinLogData = await cmd.ExecuteReaderAsync())
+                        using (var Reader = await cmd.ExecuteReaderAsync())
                         {
                             // ID stays 0 when no row comes back, so nothing is deleted and the
                             // method returns false while the table holds 1000 rows or fewer.
-                            if (WinLogData.Read()) ID = Convert.ToInt32(WinLogData["ID"]);
+                            if (Reader.Read()) ID = Convert.ToInt32(Reader["ID"]);
                         }
                     }
 
@@ -436,16 +436,16 @@ namespace SylaZo
 
                         if (await cmd.ExecuteNonQueryAsync() == -1)
                         {
-                            using (var WinLogData = await cmd.ExecuteReaderAsync())
+                            using (var Reader = await cmd.ExecuteReaderAsync())
                             {
-                                while (WinLogData.Read())
+                                while (Reader.Read())
                                 {
                                     var temp = new Class_DataCenter.ProfileData();
-                                    temp.ID = Convert.ToInt32(WinLogData["ID"]);
-                                    temp.Username = WinLogData["Username"].ToString();
-                                    temp.Password = WinLogData["Password"].ToString();
-                                    temp.Permission = Convert.ToInt32(WinLogData["Permission"]);
-                                    temp.Enable = Convert.ToInt32(WinLogData["Enable"]);
+                                    temp.ID = Convert.ToInt32(Reader["ID"]);
+                                    temp.Username = Reader["Username"].ToString();
+                                    temp.Password = Reader["Password"].ToString();
+                                    temp.Permission = Convert.ToInt32(Reader["Permission"]);
+                                    temp.Enable = Convert.ToInt32(Reader["Enable"]);
 
                                     ProfileData.Add(temp);
                                 }
